@@ -9,8 +9,8 @@ namespace BepInEx
     [AttributeUsage(AttributeTargets.Class)]
     public class BepInPlugin : Attribute
     {
-        public string GUID, Name, Version;
-        public BepInPlugin(string guid, string name, string version) { GUID = guid; Name = name; Version = version; }
+        public string Name;
+        public BepInPlugin(string guid, string name, string version) => Name = name;
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -41,7 +41,7 @@ namespace BepInEx.Logging
 {
     public class ManualLogSource
     {
-        public string SourceName;
+        private readonly string SourceName;
         public ManualLogSource(string sourceName) => SourceName = sourceName;
 
         private void Log(string level, object data) => Console.WriteLine($"[{level}:{SourceName}] {data}");

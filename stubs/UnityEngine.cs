@@ -165,10 +165,10 @@ namespace UnityEngine
 
     public class Camera : Behaviour { }
 
+    // No renderer: playing shows nothing.
     public class ParticleSystem : Component
     {
-        public int plays;
-        public void Play() => plays++;
+        public void Play() { }
     }
 
     public class Animator : Behaviour
