@@ -26,7 +26,7 @@ namespace PEAKLib.Core
         {
             foreach (var line in File.ReadAllLines(path).Where(l => l.Contains(':')))
             {
-                var asset = new GameObject(line.Substring(0, line.IndexOf(':')));
+                var asset = new GameObject(line.Substring(0, line.IndexOf(':'))) { asset = true };
                 Component component = null;
                 foreach (var word in line.Substring(line.IndexOf(':') + 1).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
                 {

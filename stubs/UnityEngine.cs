@@ -10,7 +10,7 @@ namespace UnityEngine
     public class Object
     {
         public virtual string name { get; set; } = "";
-        internal bool destroyed;
+        internal bool destroyed, asset;
         internal virtual bool alive => !destroyed;
 
         public static implicit operator bool(Object o) => o != null && o.alive;
@@ -36,6 +36,7 @@ namespace UnityEngine
                         foreach (var item in list) copies.Add(map.TryGetValue((Object)item, out var n) ? n : item);
                         f.SetValue(o, copies);
                     }
+            foreach (var o in map.Values) o.asset = false;
             var clone = (GameObject)map[original];
             clone.name += "(Clone)";
             clone.transform.parent = parent;
@@ -57,7 +58,13 @@ namespace UnityEngine
             }
         }
 
-        public static void DestroyImmediate(Object o) => Destroy(o);
+        // Like Unity, refuses to destroy a loaded asset, or a part of one, unless told to.
+        public static void DestroyImmediate(Object o, bool allowDestroyingAssets = false)
+        {
+            if (!allowDestroyingAssets && (o.asset || o is Component c && c.gameObject.asset))
+                Console.WriteLine($"[Error:Unity] Not destroying asset {o}: assets are destroyed only with allowDestroyingAssets");
+            else Destroy(o);
+        }
     }
 
     public class GameObject : Object

@@ -315,7 +315,7 @@ namespace WakeBerry
             
             // Transfer fake berry
             hotCold.fakeBerry = hotHot.fakeBerry;
-            DestroyImmediate(hotHot);
+            DestroyImmediate(hotHot, true);
             
             getAwake.ReplaceShaders();
             
