@@ -36,8 +36,8 @@ namespace UnityEngine
                         foreach (var item in list) copies.Add(map.TryGetValue((Object)item, out var n) ? n : item);
                         f.SetValue(o, copies);
                     }
-            foreach (var o in map.Values) o.asset = false;
             var clone = (GameObject)map[original];
+            clone.asset = false;
             clone.name += "(Clone)";
             clone.transform.parent = parent;
             return clone;
