@@ -19,7 +19,7 @@ using Random = UnityEngine.Random;
 
 namespace WakeBerry
 {
-    [BepInPlugin("com.github.BrivoZa.WakeBerry", "WakeBerry", "1.0.0")]
+    [BepInPlugin(Id, "WakeBerry", "1.0.0")]
     [BepInDependency("com.github.PEAKModding.PEAKLib.Core")]
     public class Plugin : BaseUnityPlugin
     {
@@ -30,7 +30,7 @@ namespace WakeBerry
         public static GameObject WakeBerrySpawnPrefab { get; private set; } = null!;
 
         // WAKEBERRY SPAWN CHANCE
-        private const float WAKEBERRY_SPANW_CHANCE = 0.05f;
+        private const float WAKEBERRY_SPAWN_CHANCE = 0.05f;
 
         // CYCLE CHECKS
         public const string CreationTimeKey = "RoomCreationTime";
@@ -86,7 +86,7 @@ namespace WakeBerry
                                 bool isDynamiteAndFarEnough = mesaDynamite.prefab.gameObject.TryGetComponent<Dynamite>(out _)
                                    && IsFarEnoughFromOthers(mesaDynamite.transform, wakeBerriesPos) 
                                    && IsEligible(mesaDynamite.transform);
-                                if (isDynamiteAndFarEnough && IsLucky(WAKEBERRY_SPANW_CHANCE))
+                                if (isDynamiteAndFarEnough && IsLucky(WAKEBERRY_SPAWN_CHANCE))
                                 {
                                     var position = mesaDynamite.transform;
                                     Log.LogDebug($"Placing a Wakeberry Plant @ {position.position}");
