@@ -88,12 +88,12 @@ namespace WakeBerry
                                    && IsEligible(mesaDynamite.transform);
                                 if (isDynamiteAndFarEnough && IsLucky(WAKEBERRY_SPAWN_CHANCE))
                                 {
-                                    var position = mesaDynamite.transform;
-                                    Log.LogDebug($"Placing a Wakeberry Plant @ {position.position}");
+                                    var dynamiteTransform = mesaDynamite.transform;
+                                    Log.LogDebug($"Placing a Wakeberry Plant @ {dynamiteTransform.position}");
                                     
-                                    var parent = position.parent;
+                                    var parent = dynamiteTransform.parent;
                                     GameObject newWakeBerry = Instantiate(WakeBerrySpawnPrefab, parent, true);
-                                    newWakeBerry.transform.SetPositionAndRotation(position.position,position.rotation);
+                                    newWakeBerry.transform.SetPositionAndRotation(dynamiteTransform.position,dynamiteTransform.rotation);
                                     Destroy(mesaDynamite.gameObject);
                                     
                                     // Setup Fake Item
@@ -286,40 +286,40 @@ namespace WakeBerry
 
         private void LoadWakeberry(PeakBundle b)
         {
-            var red = b.LoadAsset<GameObject>("Wakeberry.prefab");
-            var itemOptimizer = red.GetOrAddComponent<ItemOptimizer>();
-            itemOptimizer.item = red.GetComponent<Item>();
-            red.GetOrAddComponent<PhotonCleanupHelper>();
-            var action = red.AddComponent<Action_WakeUp>();
+            var wakeberry = b.LoadAsset<GameObject>("Wakeberry.prefab");
+            var itemOptimizer = wakeberry.GetOrAddComponent<ItemOptimizer>();
+            itemOptimizer.item = wakeberry.GetComponent<Item>();
+            wakeberry.GetOrAddComponent<PhotonCleanupHelper>();
+            var action = wakeberry.AddComponent<Action_WakeUp>();
             action.OnConsumed = true;
             action.m_extraStamAmountIfAwake = 0.35f* 0.5f;
 
-            red.ReplaceShaders();
+            wakeberry.ReplaceShaders();
     
             Log.LogInfo("Loaded wakeberry item!");
             
             var getAwake = b.LoadAsset<GameObject>("WakeBerrySpawn.prefab");
             // Very dirty!!! Copied from the code lol
-            var hotHot = getAwake.GetComponent<OrbThatMakesYouSleepy>();
-            var hotCold = getAwake.AddComponent<OrbThatMakesYouAwake>();
-            hotCold.ambientParticles = hotHot.ambientParticles;
-            hotCold.orb = hotHot.orb;
-            hotCold.maxDistance = hotHot.maxDistance;
-            hotCold.minHotPerSecond = hotHot.minDrowsyPerSecond;
-            hotCold.maxHotPerSecond = hotHot.maxDrowsyPerSecond;
-            hotCold.minHotPerTick = hotHot.minDrowsyPerTick;
-            hotCold.maxHotPerTick = hotHot.maxDrowsyPerTick;
-            hotCold.particle = hotHot.particle;
-            hotCold.anim = hotHot.anim;
-            hotCold.animSpeed = hotHot.animSpeed;
+            var sleepyOrb = getAwake.GetComponent<OrbThatMakesYouSleepy>();
+            var awakeOrb = getAwake.AddComponent<OrbThatMakesYouAwake>();
+            awakeOrb.ambientParticles = sleepyOrb.ambientParticles;
+            awakeOrb.orb = sleepyOrb.orb;
+            awakeOrb.maxDistance = sleepyOrb.maxDistance;
+            awakeOrb.minHotPerSecond = sleepyOrb.minDrowsyPerSecond;
+            awakeOrb.maxHotPerSecond = sleepyOrb.maxDrowsyPerSecond;
+            awakeOrb.minHotPerTick = sleepyOrb.minDrowsyPerTick;
+            awakeOrb.maxHotPerTick = sleepyOrb.maxDrowsyPerTick;
+            awakeOrb.particle = sleepyOrb.particle;
+            awakeOrb.anim = sleepyOrb.anim;
+            awakeOrb.animSpeed = sleepyOrb.animSpeed;
             
             // Transfer fake berry
-            hotCold.fakeBerry = hotHot.fakeBerry;
-            DestroyImmediate(hotHot, true);
+            awakeOrb.fakeBerry = sleepyOrb.fakeBerry;
+            DestroyImmediate(sleepyOrb, true);
             
             getAwake.ReplaceShaders();
             
-            hotCold.fakeBerry.realItemPrefab = red.GetComponent<Item>();
+            awakeOrb.fakeBerry.realItemPrefab = wakeberry.GetComponent<Item>();
             
             WakeBerrySpawnPrefab = getAwake;
             Log.LogInfo("Loaded wakeberry plant prefab!");
