@@ -190,10 +190,10 @@ namespace WakeBerry
             }
             
             
-            var creationTimeAt0UTCOnJan1st = ConsoleUpdateReleaseDay.AddDays(-FirstConsoleUpdateReleaseLevel);
-            var deltaFilteredTime = creationTimeUTCWithoutTime.Date - creationTimeAt0UTCOnJan1st;
-            var floatingRemainder = (float)deltaFilteredTime.Ticks / (float) CycleLength.Ticks;
-            var cycleNumber = Mathf.FloorToInt(floatingRemainder);
+            var firstLevelDay = ConsoleUpdateReleaseDay.AddDays(-FirstConsoleUpdateReleaseLevel);
+            var deltaFilteredTime = creationTimeUTCWithoutTime.Date - firstLevelDay;
+            var elapsedCycles = (float)deltaFilteredTime.Ticks / CycleLength.Ticks;
+            var cycleNumber = Mathf.FloorToInt(elapsedCycles);
             var seedPlusCycle = gens.seed + cycleNumber;
             Log.LogDebug($"PEAK is on cycle #{cycleNumber + 1}... (original seed:{gens.seed}, cycle-corrected seed: {gens.seed} + {cycleNumber} = {seedPlusCycle})");
             
