@@ -112,7 +112,7 @@ public class Action_WakeUp : ItemAction
                                 character.refs.afflictions.RemoveThorn(thorn);
                             }
                         }
-                        character.refs.afflictions.SubtractStatus(largestStatus, Mathf.Abs(5f));
+                        character.refs.afflictions.SubtractStatus(largestStatus, Mathf.Abs(FULL_HEAL));
                         break;
                     case CharacterAfflictions.STATUSTYPE.Thorns:
                         foreach (ThornOnMe thorn in character.refs.afflictions.physicalThorns)
@@ -128,11 +128,11 @@ public class Action_WakeUp : ItemAction
                         {
                             StartCoroutine(DestroyStuckItems(stickyItemComponent));
                         }
-                        character.refs.afflictions.SubtractStatus(largestStatus, Mathf.Abs(5f));
+                        character.refs.afflictions.SubtractStatus(largestStatus, Mathf.Abs(FULL_HEAL));
                         break;
                     case CharacterAfflictions.STATUSTYPE.Poison:
                         character.refs.afflictions.ClearPoisonAfflictions();
-                        int poisonHealedPercent = Mathf.RoundToInt(Mathf.Min(character.refs.afflictions.GetCurrentStatus(CharacterAfflictions.STATUSTYPE.Poison), Mathf.Abs(5f)) * 100f);
+                        int poisonHealedPercent = Mathf.RoundToInt(Mathf.Min(character.refs.afflictions.GetCurrentStatus(CharacterAfflictions.STATUSTYPE.Poison), Mathf.Abs(FULL_HEAL)) * 100f);
                         if (hasBeenFed)
                         {
                             GameUtils.instance.IncrementFriendPoisonHealing(poisonHealedPercent, feeder!.photonView.Owner);
@@ -142,7 +142,7 @@ public class Action_WakeUp : ItemAction
                             Zorro.Core.Singleton<AchievementManager>.Instance.IncrementSteamStat(STEAMSTATTYPE.CharactersHealedFromPoison, poisonHealedPercent);
                         }
                         Plugin.Log.LogInfo($"Removing {largestStatus} from {character.characterName}...");
-                        character.refs.afflictions.SubtractStatus(largestStatus, Mathf.Abs(5f));
+                        character.refs.afflictions.SubtractStatus(largestStatus, Mathf.Abs(FULL_HEAL));
                         foreach ((Bugfix bug,Character sucker) in Bugfix.AllAttachedBugs)
                         {
                             if (sucker == character)
@@ -155,15 +155,15 @@ public class Action_WakeUp : ItemAction
                     case CharacterAfflictions.STATUSTYPE.Hunger:
                         if (hasBeenFed)
                         {
-                            var hungerHealedPercent = Mathf.RoundToInt(Mathf.Min(character.refs.afflictions.GetCurrentStatus(CharacterAfflictions.STATUSTYPE.Hunger), Mathf.Abs(5f)) * 100f);
+                            var hungerHealedPercent = Mathf.RoundToInt(Mathf.Min(character.refs.afflictions.GetCurrentStatus(CharacterAfflictions.STATUSTYPE.Hunger), Mathf.Abs(FULL_HEAL)) * 100f);
                             GameUtils.instance.IncrementFriendHealing(hungerHealedPercent, feeder!.photonView.Owner);
                         }
                         Plugin.Log.LogInfo($"Removing {largestStatus} from {character.characterName}...");
-                        character.refs.afflictions.SubtractStatus(largestStatus, Mathf.Abs(5f));
+                        character.refs.afflictions.SubtractStatus(largestStatus, Mathf.Abs(FULL_HEAL));
                         break;
                     default:
                         Plugin.Log.LogInfo($"Removing {largestStatus} from {character.characterName}...");
-                        character.refs.afflictions.SubtractStatus(largestStatus, Mathf.Abs(5f));
+                        character.refs.afflictions.SubtractStatus(largestStatus, Mathf.Abs(FULL_HEAL));
                         break;
                 }
             }
