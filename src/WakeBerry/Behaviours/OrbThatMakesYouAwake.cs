@@ -53,19 +53,19 @@ public class OrbThatMakesYouAwake : MonoBehaviour
     {
         if (base.enabled && fakeBerry && fakeBerry.gameObject.activeInHierarchy && Character.localCharacter.UnityObjectExists<Character>() && Character.localCharacter.data.fullyConscious)
         {
-            Vector3 vector = Character.localCharacter.Center - orb.transform.position;
-            if (vector.magnitude <= maxDistance)
+            Vector3 toCharacter = Character.localCharacter.Center - orb.transform.position;
+            if (toCharacter.magnitude <= maxDistance)
             {
                 Plane[] planes = GeometryUtility.CalculateFrustumPlanes(MainCamera.instance.cam);
                 if (GeometryUtility.TestPlanesAABB(planes, new Bounds(orb.transform.position, Vector3.one * 0.5f)))
                 {
-                    float num = Vector3.Angle(-MainCamera.instance.cam.transform.forward, vector);
-                    float t = Mathf.InverseLerp(maxDistance, 2f, vector.magnitude);
-                    float num2 = Mathf.Lerp(10f, 110f, t);
-                    float t2 = Mathf.InverseLerp(num2, num2 / 2f, num);
-                    float num3 = Mathf.Lerp(minHotPerTick, maxHotPerTick, Mathf.Min(t, t2));
-                    Character.localCharacter.refs.afflictions.AddStatus(CharacterAfflictions.STATUSTYPE.Hot, num3);
-                    Character.localCharacter.refs.afflictions.AddStatus(CharacterAfflictions.STATUSTYPE.Drowsy, -num3);
+                    float lookAngle = Vector3.Angle(-MainCamera.instance.cam.transform.forward, toCharacter);
+                    float closeness = Mathf.InverseLerp(maxDistance, 2f, toCharacter.magnitude);
+                    float maxLookAngle = Mathf.Lerp(10f, 110f, closeness);
+                    float lookFactor = Mathf.InverseLerp(maxLookAngle, maxLookAngle / 2f, lookAngle);
+                    float hotAmount = Mathf.Lerp(minHotPerTick, maxHotPerTick, Mathf.Min(closeness, lookFactor));
+                    Character.localCharacter.refs.afflictions.AddStatus(CharacterAfflictions.STATUSTYPE.Hot, hotAmount);
+                    Character.localCharacter.refs.afflictions.AddStatus(CharacterAfflictions.STATUSTYPE.Drowsy, -hotAmount);
                     particle.Play();
                 }
             }
