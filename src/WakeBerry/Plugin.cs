@@ -199,7 +199,7 @@ namespace WakeBerry
             
             Random.InitState(seedPlusCycle);
             
-            foreach (Biome.BiomeType biome in (Biome.BiomeType[]) Enum.GetValues(typeof(Biome.BiomeType)))
+            foreach (Biome.BiomeType biome in Enum.GetValues(typeof(Biome.BiomeType)))
             {
                 int seed = Random.Range(int.MinValue,int.MaxValue);
                 Random.State randomState = Random.state;
